@@ -39,11 +39,29 @@ namespace ZalviLio
 
     public enum EventCode
     {
-        LoginEvent = 5
+        LoginEvent = 5,
+        WaitingList = 6
     }
 
     public enum OperationCode
     {
-        LoginOperation = 5
+        // The key under which the client sends its one parameter: ParamKey.Params's value.
+        Params = 1,
+        LoginOperation = 5,
+        EnterWaitingRoom = 6
+    }
+
+    public enum ParamKey
+    {
+        ReturnCode = 0,
+        Params = 1,
+        Message = 3
+    }
+
+    public enum Channel
+    {
+        MemberIO = 0,
+        Waiting = 1,
+        Max = 2
     }
 }

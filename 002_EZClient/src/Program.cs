@@ -66,7 +66,7 @@ namespace EZClient
 
                         // The send runs later on the fiber's pool thread. OnLogin is set at once
                         // so the next pass does not prompt again before the reply arrives.
-                        this.fiber.Enqueue(() => this.peer.OpCustom((byte)OperationCode.MemberLogin, parameter, true));
+                        this.fiber.Enqueue(() => this.peer.OpCustom((byte)OperationCode.LoginOperation, parameter, true));
 
                         OnLogin = true;
                     }
@@ -107,7 +107,7 @@ namespace EZClient
         {
             switch (eventCode)
             {
-                case (byte)EventCode.MemberLoginState:
+                case (byte)EventCode.LoginEvent:
                     {
                         // Convert.ToInt16 gives 0 for a missing key and throws if the value is
                         // outside the short range.
@@ -158,7 +158,7 @@ namespace EZClient
 
             switch (opCode)
             {
-                case (byte)OperationCode.MemberLogin:
+                case (byte)OperationCode.LoginOperation:
                 {
                     Console.WriteLine(returnValues);
 

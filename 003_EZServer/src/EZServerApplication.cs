@@ -42,7 +42,7 @@ namespace EZServer
             LogManager.SetLoggerFactory(Log4NetLoggerFactory.Instance);
             // The path is relative to the process working directory; the file is watched, so
             // logging changes apply without a restart.
-            XmlConfigurator.ConfigureAndWatch(new FileInfo("bin\\log4net.config"));
+            XmlConfigurator.ConfigureAndWatch(new FileInfo("bin/log4net.config"));
         }
 
         /// <summary>

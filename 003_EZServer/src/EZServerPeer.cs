@@ -67,10 +67,10 @@ namespace EZServer
             {
                 switch (request.ChannelId)
                 {
-                    case (byte)ChannelOfLite.Chanelle_MemberIO:
+                    case (byte)Channel.MemberIO:
                         switch (request.OperationCode)
                         {
-                            case (byte)Opeartion.登入:
+                            case (byte)OperationCode.LoginOperation:
                                 // A login must carry exactly one parameter; zero or extra
                                 // parameters get error code 2 without reading any member data.
                                 if (request.Params.Count != 1)
@@ -93,7 +93,7 @@ namespace EZServer
                                 }
 
                                 /// 這邊為反序列化之後的資料
-                                Hashtable parameter = (Hashtable)request.Params[(byte)ParameterKey.MemberData_Hashtable];
+                                Hashtable parameter = (Hashtable)request.Params[(byte)ParamKey.Params];
                                 // The record is rebuilt from the deserialized hashtable, so
                                 // MemberID and MemberPW come from what the client sent.
                                 MemberData data = new MemberData();
@@ -111,17 +111,17 @@ namespace EZServer
                                         MemberPW = pw
                                     };
 
-                                    // Sent under the SystemError key as the result value of a
+                                    // Sent under the ReturnCode key as the result value of a
                                     // successful login.
                                     short value = 1;
                                     // Success is answered with an event on the member channel
                                     // rather than an operation response, carrying the client's own
                                     // member hashtable back.
-                                    var eventData = new EventData((byte)Events.返回, new Dictionary<short, object> 
+                                    var eventData = new EventData((byte)EventCode.LoginEvent, new Dictionary<short, object> 
                                     { 
-                                        { (byte)EZSystemCode.SystemError, value },
-                                        { (byte)ParameterKey.MemberData_Hashtable, data.GetHashtable() } 
-                                    }, (Reliability)3, (byte)ChannelOfLite.Chanelle_MemberIO, false);
+                                        { (byte)ParamKey.ReturnCode, value },
+                                        { (byte)ParamKey.Params, data.GetHashtable() } 
+                                    }, (Reliability)3, (byte)Channel.MemberIO, false);
 
                                     /// 回覆訊息
                                     this.fiber.Enqueue(() => this.photonPeer.SendEvent(eventData));
@@ -151,17 +151,17 @@ namespace EZServer
 
                     // An operation code not listed under either channel breaks out of the switch
                     // and gets no reply at all.
-                    case (byte)ChanelleOfROT.Chanelle_ROT:
+                    case (byte)Channel.Waiting:
                         switch (request.OperationCode)
                         {
-                            case (byte)Opeartion.我寫支援插座:
+                            case (byte)OperationCode.EnterWaitingRoom:
                                 // The cast throws if the parameter is not a string, and the lookup
                                 // throws if the key is absent; both end in the catch below.
-                                string text = (string)request.Params[(byte)ParameterKey.FuncString];
+                                string text = (string)request.Params[(byte)ParamKey.Params];
 
                                 // The reply prefixes the sent text with "Hello "; for example
                                 // "Tom" becomes "Hello Tom".
-                                var eventData1 = new EventData((byte)Events.複製我的通訊用字串回傳, new Dictionary<short, object> { { (byte)ParameterKey.FuncString2, "Hello " + text } }, (Reliability)3, (byte)ChanelleOfROT.Chanelle_ROT, false);
+                                var eventData1 = new EventData((byte)EventCode.WaitingList, new Dictionary<short, object> { { (byte)ParamKey.Params, "Hello " + text } }, (Reliability)3, (byte)Channel.Waiting, false);
 
                                 this.fiber.Enqueue(() => this.photonPeer.SendEvent(eventData1));
 

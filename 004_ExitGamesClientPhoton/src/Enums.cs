@@ -117,4 +117,14 @@ namespace ExitGames.Client.Photon
         /// </summary>
         ALL = 5
     }
+
+    /// <summary>
+    /// Connection states that PhotonPeer reports through PeerStatusCallback.
+    /// </summary>
+    public enum StatusCode
+    {
+        Connect,
+
+        Disconnect
+    }
 }
