@@ -10,26 +10,10 @@ using ZalviLio;
 namespace Tests
 {
     /// <summary>
-    /// The client library, and the server's error branches behind the stand-in host, sent with the
-    /// client library's PhotonPeer.
+    /// The client library without a server.
     /// </summary>
-    public class ClientServerTests : IDisposable
+    public class ClientLibraryTests
     {
-        private readonly EZServerApplication server = new EZServerApplication();
-        private readonly Recorder client = new Recorder();
-
-        public ClientServerTests()
-        {
-            int port = this.server.Start(0);
-            Assert.True(this.client.Peer.Connect("127.0.0.1:" + port, "EZServer"));
-            this.client.Pump(() => this.client.Statuses.Contains(StatusCode.Connect));
-        }
-
-        public void Dispose()
-        {
-            this.server.Stop();
-        }
-
         [Fact]
         public void ConnectFailsForAHostThatCannotBeResolved()
         {
@@ -48,6 +32,28 @@ namespace Tests
             Assert.True(nobody.Peer.Connect("127.0.0.1:" + port, "EZServer"));
             nobody.Pump(() => nobody.Statuses.Contains(StatusCode.Disconnect));
             Assert.DoesNotContain(StatusCode.Connect, nobody.Statuses);
+        }
+    }
+
+    /// <summary>
+    /// The client library, and the server's error branches behind the stand-in host, sent with the
+    /// client library's PhotonPeer.
+    /// </summary>
+    public class ClientServerTests : IDisposable
+    {
+        private readonly EZServerApplication server = new EZServerApplication();
+        private readonly Recorder client = new Recorder();
+
+        public ClientServerTests()
+        {
+            int port = this.server.Start(0);
+            Assert.True(this.client.Peer.Connect("127.0.0.1:" + port, "EZServer"));
+            this.client.Pump(() => this.client.Statuses.Contains(StatusCode.Connect));
+        }
+
+        public void Dispose()
+        {
+            this.server.Stop();
         }
 
         [Fact]

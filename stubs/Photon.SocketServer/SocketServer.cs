@@ -67,15 +67,12 @@ namespace Photon.SocketServer
         {
             this.Request = request;
             this.ReturnCode = returnCode;
-            this.DebugMessage = debugMessage;
             this.Parameters = parameters;
         }
 
         public OperationRequest Request { get; private set; }
 
         public short ReturnCode { get; private set; }
-
-        public string DebugMessage { get; private set; }
 
         public Dictionary<short, object> Parameters { get; private set; }
     }
@@ -215,9 +212,9 @@ namespace Photon.SocketServer
                     peer.OnOperationRequest(new OperationRequest((byte)message[1], (byte)message[2], (short)message[3], parameters));
                 }
             }
-            catch (IOException)
+            catch (Exception)
             {
-                // The connection was lost.
+                // The connection was lost, or sent what the wire format can't read: drop it.
             }
             finally
             {
