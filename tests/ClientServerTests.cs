@@ -72,7 +72,7 @@ namespace Tests
         public void AWrongPasswordGetsCode2AndTheMessage()
         {
             MemberData member = new MemberData { MemberID = "test", MemberPW = "4321" };
-            var result = this.Send(new Hashtable { { (byte)OperationCode.Params, member.GetHashtable() } }, Channel.MemberIO);
+            var result = this.Send(new Hashtable { { (byte)ParamKey.Params, member.GetHashtable() } }, Channel.MemberIO);
 
             Assert.Equal(((byte)OperationCode.LoginOperation, 2), (result.OpCode, result.ReturnCode));
             Assert.Equal("帳號密碼錯誤；IDまたはパスワードが正しくありません；Wrong id or password", result.Values[(byte)ParamKey.Message]);
@@ -91,7 +91,7 @@ namespace Tests
         public void AnUnknownChannelGetsCode2()
         {
             this.client.Peer.ChannelCount = 3;
-            var result = this.Send(new Hashtable { { (byte)OperationCode.Params, "x" } }, Channel.Max);
+            var result = this.Send(new Hashtable { { (byte)ParamKey.Params, "x" } }, Channel.Max);
 
             Assert.Equal(2, result.ReturnCode);
             Assert.Equal("Unknow channelId", result.Values[(byte)1]);

@@ -62,7 +62,7 @@ namespace EZClient
                         _MemberData.MemberPW = _password;
 
                         Hashtable parameter = new Hashtable();
-                        parameter[(byte)OperationCode.Params] = _MemberData.GetHashtable();
+                        parameter[(byte)ParamKey.Params] = _MemberData.GetHashtable();
 
                         // The send runs later on the fiber's pool thread. OnLogin is set at once
                         // so the next pass does not prompt again before the reply arrives.
@@ -80,7 +80,7 @@ namespace EZClient
                         _name = Console.ReadLine();
 
                         Hashtable GameParameter = new Hashtable();
-                        GameParameter[(byte)OperationCode.Params] = _name;
+                        GameParameter[(byte)ParamKey.Params] = _name;
 
                         this.fiber.Enqueue(() => this.peer.OpCustom((byte)OperationCode.EnterWaitingRoom, GameParameter, true, (byte)Channel.Waiting));
 
@@ -113,12 +113,12 @@ namespace EZClient
                         // outside the short range.
                         int _ReturnCode = Convert.ToInt16(photonEvent[(byte)ParamKey.ReturnCode]);
                         Hashtable _MemberLoginData = (Hashtable)photonEvent[(byte)ParamKey.Params];
-                        MemberData _NewMemberdaraDataVer = new MemberData();
+                        MemberData _NewMemberDataVer = new MemberData();
 
-                        _NewMemberdaraDataVer.HashtableToVer(_MemberLoginData);
+                        _NewMemberDataVer.HashtableToVer(_MemberLoginData);
 
-                        string _MemberID = _NewMemberdaraDataVer.MemberID;
-                        string _MemberPW = _NewMemberdaraDataVer.MemberPW;
+                        string _MemberID = _NewMemberDataVer.MemberID;
+                        string _MemberPW = _NewMemberDataVer.MemberPW;
 
                         Console.WriteLine("Login Success \nRet={0} \nMemberID={1} \nMemberPW={2} \n"
                                                                         , _ReturnCode, _MemberID, _MemberPW);

@@ -45,8 +45,6 @@ namespace ZalviLio
 
     public enum OperationCode
     {
-        // The key under which the client sends its one parameter: ParamKey.Params's value.
-        Params = 1,
         LoginOperation = 5,
         EnterWaitingRoom = 6
     }
