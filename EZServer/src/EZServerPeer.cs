@@ -75,11 +75,11 @@ namespace EZServer
                                 // parameters get error code 2 without reading any member data.
                                 if (request.Params.Count != 1)
                                 {
-                                    OperationResponse noParams = new OperationResponse(request, (short)2,
+                                    OperationResponse noParams = new OperationResponse(request, (short)ErrorCode.InvalidParameter,
                                     "Login Fail", new Dictionary<short, object>
                                     {
                                         { 
-                                            (short)1, 
+                                            (byte)ParamKey.Params, 
                                             "Login Fail"
                                         }
                                     });
@@ -106,11 +106,6 @@ namespace EZServer
                                 // including null values, falls to the error reply.
                                 if (id == "test" && pw == "1234")
                                 {
-                                    MemberData add = new MemberData {
-                                        MemberID = id,
-                                        MemberPW = pw
-                                    };
-
                                     // Sent under the ReturnCode key as the result value of a
                                     // successful login.
                                     short value = 1;
@@ -131,11 +126,11 @@ namespace EZServer
                                     // A wrong id or password returns code 2, with the same
                                     // three-language message as the debug text and under parameter
                                     // key 3.
-                                    OperationResponse error = new OperationResponse(request, (short)2,
+                                    OperationResponse error = new OperationResponse(request, (short)ErrorCode.InvalidParameter,
                                     "帳號密碼錯誤；IDまたはパスワードが正しくありません；Wrong id or password", new Dictionary<short, object>
                                     {
                                         { 
-                                            (short)3, 
+                                            (byte)ParamKey.Message, 
                                             "帳號密碼錯誤；IDまたはパスワードが正しくありません；Wrong id or password" 
                                         }
                                     });
@@ -161,9 +156,9 @@ namespace EZServer
 
                                 // The reply prefixes the sent text with "Hello "; for example
                                 // "Tom" becomes "Hello Tom".
-                                var eventData1 = new EventData((byte)EventCode.WaitingList, new Dictionary<short, object> { { (byte)ParamKey.Params, "Hello " + text } }, (Reliability)3, (byte)Channel.Waiting, false);
+                                var eventData = new EventData((byte)EventCode.WaitingList, new Dictionary<short, object> { { (byte)ParamKey.Params, "Hello " + text } }, (Reliability)3, (byte)Channel.Waiting, false);
 
-                                this.fiber.Enqueue(() => this.photonPeer.SendEvent(eventData1));
+                                this.fiber.Enqueue(() => this.photonPeer.SendEvent(eventData));
 
                                 break;
                         }
@@ -173,17 +168,17 @@ namespace EZServer
                     // Any channel other than the two handled ones gets code 2 with an
                     // unknown-channel message.
                     default:
-                        OperationResponse unknowChannelId = new OperationResponse(request, (short)2,
+                        OperationResponse unknownChannelId = new OperationResponse(request, (short)ErrorCode.InvalidParameter,
                             "Unknow channelId", new Dictionary<short, object>
                                                 {
                                                     { 
-                                                        (short)1, 
+                                                        (byte)ParamKey.Params, 
                                                         "Unknow channelId" 
                                                     }
                                                 });
 
                         /// 回覆錯誤訊息
-                        this.fiber.Enqueue(() => this.PhotonPeer.SendOperationResponse(unknowChannelId));
+                        this.fiber.Enqueue(() => this.PhotonPeer.SendOperationResponse(unknownChannelId));
 
                         break;
                 }
